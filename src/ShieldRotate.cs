@@ -1,0 +1,110 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+// This script is responsible for the rotation of the shield around the
+// player object, the player doesn't move from position, it just gets shifted
+// to the opposite side, while the shield rotates around it
+// tried to do something dynamic here that would be agnostic towards how many
+// swap states we had, and at this point I see a lot of room for improvement
+// in the class
+public class ShieldRotate : MonoBehaviour
+{
+    Transform player;
+    [SerializeField]
+    float timeToRotate;
+    Coroutine rotateCoroutine; // fancy way to not start multiple rotate while rotating
+    public int targetRotationIndex;
+    int currentRotaionIndex;
+
+    [SerializeField]
+    RotationAndPosition[] rotationsAndPositions;
+
+    private void Awake()
+    {
+        player = GameObject.Find("Player").transform;
+        currentRotaionIndex = 1;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        CheckRotation();
+    }
+
+    IEnumerator RotateCoroutine(int targetRotation, int direction)
+    {
+        float timeLeft = 0;
+        while (timeLeft < timeToRotate)
+        {
+            timeLeft += Time.deltaTime;
+            transform.RotateAround(player.position, Vector3.back, 2.03f * (1f - timeLeft / timeToRotate) * 90f / timeToRotate * Time.deltaTime * direction);
+            yield return null;
+        }
+        transform.position = rotationsAndPositions[targetRotation - 1].position;
+        transform.eulerAngles = rotationsAndPositions[targetRotation - 1].rotation;
+        currentRotaionIndex = targetRotation;
+        rotateCoroutine = null;
+    }
+
+    void CheckRotation()
+    {
+        if(targetRotationIndex != currentRotaionIndex)
+        {
+            if(rotateCoroutine == null)
+            {
+                int rotationDirection = 0;
+                int rotationTarget = 0;
+                switch (Mathf.Abs(currentRotaionIndex - targetRotationIndex))
+                {
+                    case 3:
+                        if (currentRotaionIndex == 4)
+                        {
+                            rotationDirection = 1;
+                            rotationTarget = 1;
+                        }
+                        else
+                        {
+                            rotationDirection = -1;
+                            rotationTarget = 4;
+                        }
+                        break;
+                    case 2:
+                        rotationDirection = 1;
+                        if (targetRotationIndex > currentRotaionIndex) { rotationTarget = targetRotationIndex - 1; }
+                        else { rotationTarget = targetRotationIndex == 1 ? 4 : targetRotationIndex - 1; }
+                        break;
+                    case 1:
+                        if (targetRotationIndex > currentRotaionIndex)
+                        {
+                            rotationDirection = 1;
+                            rotationTarget = currentRotaionIndex + 1;
+                        }
+                        else
+                        {
+                            rotationDirection = -1;
+                            rotationTarget = currentRotaionIndex - 1;
+                        }
+                        break;
+                    default: break;
+                }
+                rotateCoroutine = StartCoroutine(RotateCoroutine(rotationTarget, rotationDirection));
+            }
+        }
+    }
+}
+
+[System.Serializable]
+public struct RotationAndPosition
+{
+    public int rotationIndex;
+    public Vector3 rotation;
+    public Vector3 position;
+
+    public RotationAndPosition(int _rotationIndex, Vector3 _rotation, Vector3 _position)
+    {
+        rotationIndex = _rotationIndex;
+        rotation = _rotation;
+        position = _position;
+
+    }
+}
