@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test loads a fresh copy of the example's scene and runs its first frame
+public class GameTests
+{
+    public GameTests()
+    {
+        Scene.Reset();
+        Program.BuildScene();
+        Scene.Load();
+        Scene.RunFrame();
+    }
+
+    static void Run(float seconds)
+    {
+        for (int i = 0; i < seconds * 60; i++)
+        {
+            Scene.RunFrame();
+        }
+    }
+
+    static void Press(string key)
+    {
+        Input.Press(key);
+        Scene.RunFrame();
+    }
+
+    static Color Background => GameObject.Find("BackgroundCircle").GetComponent<SpriteRenderer>().color;
+
+    static Transform Shield => GameObject.Find("Shield").transform;
+
+    [Fact]
+    public void StartSetsUpPlayerBackgroundTablesAndPools()
+    {
+        Assert.Equal(Program.Colors[0], Background);
+        Assert.Equal("CircleShape", GameManager.Instance.currentPlayerShape);
+        Assert.Equal(new Vector3(0, 1, 0), GameManager.Instance.boxPositions[90]);
+        foreach (string shape in Program.Shapes)
+        {
+            GameObject[] pool = ObjectPooler.Instance.poolDictionary[shape].ToArray();
+            Assert.Equal(3, pool.Length);
+            Assert.All(pool, o => Assert.False(o.activeSelf));
+            Assert.All(pool, o => Assert.Same(GameObject.Find(shape).transform, o.transform.parent));
+            Assert.All(pool, o => Assert.Equal(shape, o.GetComponent<ShapeBehaviour>().shape));
+        }
+    }
+
+    [Fact]
+    public void ColourKeyExpandsTheAuraThenColoursTheBackground()
+    {
+        Press("Alpha3");
+        Assert.True(Object.FindObjectOfType<BackgroundExpand>() == null);
+        Press("Alpha2");
+        Assert.False(Object.FindObjectOfType<BackgroundExpand>() == null);
+        Press("AButton");
+        Assert.Equal(Program.Colors[2], GameManager.Instance.activeAuraColor);
+        Run(1);
+        Assert.Equal(Program.Colors[2], Background);
+        Assert.True(Object.FindObjectOfType<BackgroundExpand>() == null);
+        Press("Alpha2");
+        Assert.True(Object.FindObjectOfType<BackgroundExpand>() == null);
+    }
+
+    [Fact]
+    public void ShapeKeysChangeThePlayerShapeAndItsCollider()
+    {
+        PlayerControl player = Object.FindObjectOfType<PlayerControl>();
+        Press("E");
+        Assert.Equal("BoxShape", player.currentShape);
+        Run(0.3f);
+        Assert.True(player.GetComponent<PolygonCollider2D>().enabled);
+        Assert.False(player.GetComponent<CircleCollider2D>().enabled);
+        Press("E");
+        Run(0.3f);
+        Assert.Equal("RueShape", player.currentShape);
+        Assert.Equal(90f, player.transform.eulerAngles.z);
+        Press("E");
+        Assert.Equal("CircleShape", player.currentShape);
+        Run(0.3f);
+        Assert.True(player.GetComponent<CircleCollider2D>().enabled);
+    }
+
+    [Fact]
+    public void ShieldTurnsTheShortWayAQuarterAtATime()
+    {
+        float lowest = 0;
+        void Turn(string key)
+        {
+            Press(key);
+            for (int i = 0; i < 30; i++)
+            {
+                Scene.RunFrame();
+                lowest = Math.Min(lowest, Math.Min(Shield.position.x, Shield.position.y));
+            }
+        }
+        Turn("UpArrow");
+        Assert.Equal(Program.At(90, 1.5f), Shield.position);
+        Turn("RightArrow");
+        Assert.Equal(Program.At(0, 1.5f), Shield.position);
+        Assert.True(lowest > -0.01f);
+        Turn("LeftArrow");
+        Assert.Equal(Program.At(180, 1.5f), Shield.position);
+        Assert.Equal(new Vector3(0, 0, 180), Shield.eulerAngles);
+    }
+
+    [Fact]
+    public void PoolHandsOutItsObjectsInTurnThenReusesTheFirst()
+    {
+        GameObject[] spawned = Enumerable.Range(0, 4)
+            .Select(i => ObjectPooler.Instance.SpawnFromPool("BoxShape", Program.At(0, 8), Quaternion.identity)).ToArray();
+        Assert.Equal(3, spawned.Take(3).Distinct().Count());
+        Assert.Same(spawned[0], spawned[3]);
+        Assert.True(spawned[0].activeSelf);
+        Assert.Equal(Program.At(0, 8), spawned[0].transform.position);
+    }
+
+    [Fact]
+    public void SingletonDestroysASecondInstance()
+    {
+        MessagingService first = MessagingService.Instance;
+        MessagingService second = new GameObject("Second").AddComponent<MessagingService>();
+        Scene.RunFrame();
+        Assert.True(second == null);
+        Assert.Same(first, MessagingService.Instance);
+    }
+}
