@@ -77,6 +77,22 @@ public static class Program
 
         new GameObject("MessagingService").AddComponent<MessagingService>();
 
+        AudioManager audioManager = new GameObject("AudioManager").AddComponent<AudioManager>();
+        Set(audioManager, "audioSources", new[] { "Music", "GotHit1", "GotHit2", "GotHit3" }
+            .Select(source => new GameObject(source).AddComponent<AudioSource>()).ToArray());
+        Set(audioManager, "musicName", "Music");
+        Set(audioManager, "startDelay", 0.1);
+        Set(audioManager, "bpm", 140f);
+
+        GameObject shockwave = new GameObject("Shockwave");
+        shockwave.AddComponent<ParticleSystem>();
+        shockwave.AddComponent<ParticleSystemRenderer>();
+        ShockwaveParticles shockwaveParticles = shockwave.AddComponent<ShockwaveParticles>();
+        shockwaveParticles.timeReset = SynchronizerData.BeatValue.WholeBeat;
+        shockwaveParticles.colorChange = SynchronizerData.BeatValue.QuarterBeat;
+        shockwaveParticles.waveSpeed = 1;
+        shockwaveParticles.maxTime = 2;
+
         GameObject deathParticles = Scene.AddAsset(new GameObject("DeathParticles"));
         deathParticles.AddComponent<ParticleSystem>();
         deathParticles.AddComponent<BeatParticleEmission>();

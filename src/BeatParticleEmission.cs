@@ -29,6 +29,7 @@ public class BeatParticleEmission : MonoBehaviour
         if (bv == SynchronizerData.BeatValue.QuarterBeat && bt == SynchronizerData.BeatType.OnBeat && dirty)
         {
             dirty = false;
+            particles.Play();
         }
     }
 }

@@ -19,6 +19,9 @@ public class ShockwaveParticles : MonoBehaviour
     private void OnEnable()
     {
         particles.Play();
+        MessagingService.SyncBeat += OnBeat;
+        MessagingService.PlayThisSynchronizedBeat += (beatSourceName, syncTime) => Activate();
+        MessagingService.StopAllSynchronizedBeats += Deactivate;
     }
 
     public void Activate()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,19 @@ public class GameTests
         Input.Press(key);
         Scene.RunFrame();
     }
+
+    static bool RunUntil(Func<bool> done, float seconds = 3)
+    {
+        for (int i = 0; i < seconds * 60 && !done(); i++)
+        {
+            Scene.RunFrame();
+        }
+        return done();
+    }
+
+    static AudioSource Source(string name) => GameObject.Find(name).GetComponent<AudioSource>();
+
+    static bool GotHitPlays => new[] { "GotHit1", "GotHit2", "GotHit3" }.Any(name => Source(name).isPlaying);
 
     static Color Background => GameObject.Find("BackgroundCircle").GetComponent<SpriteRenderer>().color;
 
@@ -128,5 +142,79 @@ public class GameTests
         Scene.RunFrame();
         Assert.True(second == null);
         Assert.Same(first, MessagingService.Instance);
+    }
+
+    [Fact]
+    public void BeatsReachSyncBeatAtTheTempoUntilStopped()
+    {
+        List<SynchronizerData.BeatValue> beats = new List<SynchronizerData.BeatValue>();
+        MessagingService.SyncBeat += (value, type) => beats.Add(value);
+        Assert.True(RunUntil(() => beats.Count > 0));
+        Assert.True(Source("Music").isPlaying);
+        beats.Clear();
+        Run(60f / 140 * 4);
+        Assert.Equal(16, beats.Count(b => b == SynchronizerData.BeatValue.SixteenthBeat));
+        Assert.Equal(4, beats.Count(b => b == SynchronizerData.BeatValue.QuarterBeat));
+        Assert.Equal(1, beats.Count(b => b == SynchronizerData.BeatValue.WholeBeat));
+        MessagingService.Instance.StopAllSyncBeats();
+        beats.Clear();
+        Run(1);
+        Assert.Empty(beats);
+        Assert.False(Source("Music").isPlaying);
+    }
+
+    [Fact]
+    public void ScreenShakePlaysAGotHitSoundAndMovesTheCameraBack()
+    {
+        Transform camera = Camera.main.transform;
+        Vector3 start = camera.position;
+        Object.FindObjectOfType<CameraBehaviour>().screenShake = true;
+        Assert.True(RunUntil(() => camera.position != start, 0.1f));
+        Assert.True(GotHitPlays);
+        Run(0.5f);
+        Assert.Equal(start, camera.position);
+    }
+
+    [Fact]
+    public void CameraZoomsOnItsBeatOnlyWhileShaking()
+    {
+        CameraBehaviour cameraBehaviour = Object.FindObjectOfType<CameraBehaviour>();
+        float sizeOnBeat = 0;
+        Run(0.3f);
+        MessagingService.SyncBeat += (value, type) => sizeOnBeat = value == cameraBehaviour.beatShake ? Camera.main.orthographicSize : sizeOnBeat;
+        Assert.True(RunUntil(() => sizeOnBeat != 0));
+        Assert.Equal(cameraBehaviour.startSize, sizeOnBeat);
+        cameraBehaviour.shaking = true;
+        sizeOnBeat = 0;
+        Assert.True(RunUntil(() => sizeOnBeat != 0));
+        Assert.Equal(cameraBehaviour.onBeatSize, sizeOnBeat);
+        Run(0.25f);
+        Assert.Equal(cameraBehaviour.startSize, Camera.main.orthographicSize);
+    }
+
+    [Fact]
+    public void ShockwaveRunsResetsOnItsBeatAndTakesTheAuraColour()
+    {
+        ShockwaveParticles shockwave = Object.FindObjectOfType<ShockwaveParticles>();
+        Press("Alpha2");
+        Run(2.5f);
+        Assert.InRange(shockwave.TimePass, 0.01f, 60f / 140 * 4);
+        Assert.Equal(Program.Colors[2], shockwave.GetComponent<ParticleSystemRenderer>().material.GetColor("Color"));
+    }
+
+    [Fact]
+    public void DeathParticlesTakeTheirColourAndPlayOnTheNextQuarterBeat()
+    {
+        bool quarter = false;
+        MessagingService.SyncBeat += (value, type) => quarter |= value == SynchronizerData.BeatValue.QuarterBeat;
+        Assert.True(RunUntil(() => quarter));
+        BeatParticleEmission emission = Object.Instantiate((Resources.Load("DeathParticles") as GameObject).GetComponent<BeatParticleEmission>());
+        emission.startColor = Program.Colors[1];
+        ParticleSystem particles = emission.GetComponent<ParticleSystem>();
+        quarter = false;
+        Scene.RunFrame();
+        Assert.Equal(Program.Colors[1], particles.main.startColor);
+        Assert.True(RunUntil(() => particles.isPlaying));
+        Assert.True(quarter);
     }
 }
