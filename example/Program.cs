@@ -103,6 +103,9 @@ public static class Program
             objectReference = ShapePrefab(shape, deathParticles.GetComponent<BeatParticleEmission>())
         }).ToArray());
 
+        Set(new GameObject("ShapeSpawner").AddComponent<ShapeSpawner>(), "sides", new[] { 0f, 90f, 180f, 270f }
+            .Select(r => new ShapeSpawner.SpawnSide { rotation = r, spawnPoint = At(r, 8), waitPoint = At(r, 3) }).ToArray());
+
         GameObject expand = Scene.AddAsset(new GameObject("BackgroundExpand"));
         expand.AddComponent<SpriteRenderer>();
         BackgroundExpand backgroundExpand = expand.AddComponent<BackgroundExpand>();
@@ -125,7 +128,7 @@ public static class Program
     public static Vector3 At(float rotation, float distance)
     {
         float radians = rotation * MathF.PI / 180f;
-        return new Vector3(distance * MathF.Round(MathF.Cos(radians)), distance * MathF.Round(MathF.Sin(radians)), 0);
+        return new Vector3(distance * MathF.Round(MathF.Cos(radians)) + 0f, distance * MathF.Round(MathF.Sin(radians)) + 0f, 0); // + 0f: no -0
     }
 
     // Sets a serialized field as the editor would, private ones included
@@ -141,6 +144,14 @@ public static class Program
         return string.Format(CultureInfo.InvariantCulture, "t={0:0.00} player={1} aura={2} background={3} shield={4} camera={5:0.00} at ({6:0.00}, {7:0.00})",
             Scene.time, gameManager.currentPlayerShape, Array.IndexOf(Colors, gameManager.activeAuraColor),
             Array.IndexOf(Colors, GameObject.Find("BackgroundCircle").GetComponent<SpriteRenderer>().color),
-            shieldSide, Camera.main.orthographicSize, camera.position.x, camera.position.y);
+            shieldSide, Camera.main.orthographicSize, camera.position.x, camera.position.y)
+            + string.Concat(ActiveShapes().Select(shape => string.Format(CultureInfo.InvariantCulture, " | {0} colour {1} at ({2:0.00}, {3:0.00})",
+                shape.shape, Array.IndexOf(Colors, shape.GetComponent<SpriteRenderer>().color with { a = 1 }), shape.transform.position.x, shape.transform.position.y)));
+    }
+
+    public static ShapeBehaviour[] ActiveShapes()
+    {
+        return ObjectPooler.Instance.poolDictionary.Values.SelectMany(pool => pool)
+            .Where(shape => shape.activeSelf).Select(shape => shape.GetComponent<ShapeBehaviour>()).ToArray();
     }
 }

@@ -45,6 +45,31 @@ public class GameTests
 
     static bool GotHitPlays => new[] { "GotHit1", "GotHit2", "GotHit3" }.Any(name => Source(name).isPlaying);
 
+    // The first wave of shapes, the frame it comes
+    static ShapeBehaviour[] Wave()
+    {
+        Assert.True(RunUntil(() => Program.ActiveShapes().Length > 0));
+        return Program.ActiveShapes();
+    }
+
+    static float Side(ShapeBehaviour shape) => shape.transform.eulerAngles.z;
+
+    static int ColourIndex(ShapeBehaviour shape) => Array.IndexOf(Program.Colors, shape.GetComponent<SpriteRenderer>().color);
+
+    static int ShapeIndex(ShapeBehaviour shape) => Array.IndexOf(Program.Shapes, shape.shape);
+
+    static int Unused(IEnumerable<int> used) => Enumerable.Range(0, 3).First(i => !used.Contains(i));
+
+    static float FreeSide(ShapeBehaviour[] wave) => new[] { 0f, 90f, 180f, 270f }.First(side => wave.All(shape => Side(shape) != side));
+
+    // Shield to a side, aura to colorList[colour], player from circle to shapes[shape], with the keys
+    static void Steer(float side, int colour, int shape)
+    {
+        Press(new[] { "RightArrow", "UpArrow", "LeftArrow", "DownArrow" }[(int)side / 90]);
+        Press(new[] { "Alpha3", "Alpha1", "Alpha2" }[colour]);
+        Press(new[] { "", "E", "Q" }[shape]);
+    }
+
     static Color Background => GameObject.Find("BackgroundCircle").GetComponent<SpriteRenderer>().color;
 
     static Transform Shield => GameObject.Find("Shield").transform;
@@ -216,5 +241,56 @@ public class GameTests
         Assert.Equal(Program.Colors[1], particles.main.startColor);
         Assert.True(RunUntil(() => particles.isPlaying));
         Assert.True(quarter);
+    }
+
+    [Fact]
+    public void WaveSendsTwoShapesFromTwoSidesAndNoMoreWhileActive()
+    {
+        ShapeBehaviour[] wave = Wave();
+        Assert.Equal(2, wave.Length);
+        Assert.NotEqual(Side(wave[0]), Side(wave[1]));
+        Assert.All(wave, shape => Assert.Equal(Program.At(Side(shape), 8), shape.transform.position));
+        Run(0.5f);
+        Assert.All(wave, shape => Assert.Equal(Program.At(Side(shape), 3), shape.transform.position));
+        Run(1.5f);
+        Assert.Equal(2, Program.ActiveShapes().Length);
+    }
+
+    [Fact]
+    public void ShieldBlocksOneShapeAndTheAuraAbsorbsTheOther()
+    {
+        ShapeBehaviour[] wave = Wave();
+        ShapeBehaviour blocked = wave[0], absorbed = wave[1];
+        Color colour = blocked.GetComponent<SpriteRenderer>().color;
+        Steer(Side(blocked), ColourIndex(absorbed), 0);
+        Assert.True(RunUntil(() => !blocked.gameObject.activeSelf && !absorbed.gameObject.activeSelf, 4));
+        Assert.Equal(colour, Object.FindObjectOfType<BeatParticleEmission>().startColor);
+        Assert.True(blocked.GetComponent<SpriteRenderer>().color.a < 1);
+        Assert.Equal(Program.At(Side(absorbed), 1), absorbed.transform.position);
+        Assert.False(GotHitPlays);
+    }
+
+    [Fact]
+    public void ShapeThatFitsThePlayerFadesAfterItsDelay()
+    {
+        ShapeBehaviour[] wave = Wave();
+        ShapeBehaviour fitting = wave[0];
+        Steer(FreeSide(wave), Unused(wave.Select(ColourIndex)), ShapeIndex(fitting));
+        Assert.True(RunUntil(() => fitting.transform.position == Program.At(Side(fitting), 1), 4));
+        Run(0.4f);
+        Assert.True(fitting.gameObject.activeSelf);
+        Assert.Equal(1, fitting.GetComponent<SpriteRenderer>().color.a);
+        Assert.True(RunUntil(() => !fitting.gameObject.activeSelf, 0.7f));
+    }
+
+    [Fact]
+    public void ShapeThatNeitherFitsNorMatchesHitsThePlayer()
+    {
+        ShapeBehaviour[] wave = Wave();
+        Steer(FreeSide(wave), Unused(wave.Select(ColourIndex)), Unused(wave.Select(ShapeIndex)));
+        bool shaken = false;
+        Assert.True(RunUntil(() => (shaken |= Camera.main.transform.position.x != 0) && wave.All(shape => !shape.gameObject.activeSelf), 4));
+        Assert.True(GotHitPlays);
+        Assert.All(wave, shape => Assert.Equal(Program.At(Side(shape), 1), shape.transform.position));
     }
 }
