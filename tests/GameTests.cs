@@ -18,13 +18,7 @@ public class GameTests
         Scene.RunFrame();
     }
 
-    static void Run(float seconds)
-    {
-        for (int i = 0; i < seconds * 60; i++)
-        {
-            Scene.RunFrame();
-        }
-    }
+    static void Run(float seconds) => RunUntil(() => false, seconds);
 
     static void Press(string key)
     {

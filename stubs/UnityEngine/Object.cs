@@ -99,7 +99,7 @@ namespace UnityEngine
             T component = (T)System.Activator.CreateInstance(typeof(T));
             component.gameObject = this;
             components.Add(component);
-            if (Scene.loaded && activeSelf && component is MonoBehaviour behaviour)
+            if (awake && component is MonoBehaviour behaviour)
             {
                 behaviour.Wake();
             }
@@ -127,9 +127,12 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => Scene.objects.FirstOrDefault(o => o.activeSelf && o.name == name);
 
+        // Active in a loaded scene: its behaviours awake at once
+        bool awake => Scene.loaded && activeSelf && Scene.objects.Contains(this);
+
         internal void Wake()
         {
-            if (Scene.loaded && activeSelf && Scene.objects.Contains(this))
+            if (awake)
             {
                 components.OfType<MonoBehaviour>().ToList().ForEach(behaviour => behaviour.Wake());
             }

@@ -56,16 +56,17 @@ namespace UnityEngine
             }
             SendTriggers();
             Active<Animator>().ForEach(animator => animator.Tick());
-            foreach (Object obj in destroying)
-            {
-                GameObject gameObject = obj as GameObject ?? ((Component)obj).gameObject;
-                gameObject.destroyed = true;
-                gameObject.components.ForEach(c => c.destroyed = true);
-                objects.Remove(gameObject);
-                coroutines.RemoveAll(c => ReferenceEquals(c.owner.gameObject, gameObject));
-            }
+            destroying.ForEach(obj => Remove(obj as GameObject ?? ((Component)obj).gameObject));
             destroying.Clear();
             Input.pressed.Clear();
+        }
+
+        static void Remove(GameObject gameObject)
+        {
+            gameObject.destroyed = true;
+            gameObject.components.ForEach(c => c.destroyed = true);
+            objects.Remove(gameObject);
+            coroutines.RemoveAll(c => ReferenceEquals(c.owner.gameObject, gameObject));
         }
 
         // OnTriggerEnter2D, once per new overlap, when two colliders come within the sum of their radii
@@ -103,10 +104,8 @@ namespace UnityEngine
                     }
                 }
             }
-            objects.ForEach(o => o.destroyed = true);
-            objects.Clear();
+            objects.ToList().ForEach(Remove);
             assets.Clear();
-            coroutines.Clear();
             destroying.Clear();
             overlaps.Clear();
             Input.pressed.Clear();
