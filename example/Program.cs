@@ -138,13 +138,13 @@ public static class Program
     public static string Status()
     {
         GameManager gameManager = GameManager.Instance;
-        Transform camera = Camera.main.transform;
+        Camera camera = Camera.main;
         int shieldSide = (int)typeof(ShieldRotate).GetField("currentRotaionIndex", BindingFlags.Instance | BindingFlags.NonPublic)
             .GetValue(UnityEngine.Object.FindObjectOfType<ShieldRotate>());
         return string.Format(CultureInfo.InvariantCulture, "t={0:0.00} player={1} aura={2} background={3} shield={4} camera={5:0.00} at ({6:0.00}, {7:0.00})",
             Scene.time, gameManager.currentPlayerShape, Array.IndexOf(Colors, gameManager.activeAuraColor),
             Array.IndexOf(Colors, GameObject.Find("BackgroundCircle").GetComponent<SpriteRenderer>().color),
-            shieldSide, Camera.main.orthographicSize, camera.position.x, camera.position.y)
+            shieldSide, camera.orthographicSize, camera.transform.position.x, camera.transform.position.y)
             + string.Concat(ActiveShapes().Select(shape => string.Format(CultureInfo.InvariantCulture, " | {0} colour {1} at ({2:0.00}, {3:0.00})",
                 shape.shape, Array.IndexOf(Colors, shape.GetComponent<SpriteRenderer>().color with { a = 1 }), shape.transform.position.x, shape.transform.position.y)));
     }

@@ -121,9 +121,12 @@ namespace UnityEngine
             }
             else
             {
-                Scene.coroutines.RemoveAll(c => ReferenceEquals(c.owner.gameObject, this));
+                StopCoroutines();
             }
         }
+
+        // The coroutines of all its behaviours stop, as when it is deactivated or destroyed
+        internal void StopCoroutines() => Scene.coroutines.RemoveAll(c => ReferenceEquals(c.owner.gameObject, this));
 
         public static GameObject Find(string name) => Scene.objects.FirstOrDefault(o => o.activeSelf && o.name == name);
 

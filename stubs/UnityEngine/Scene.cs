@@ -66,7 +66,7 @@ namespace UnityEngine
             gameObject.destroyed = true;
             gameObject.components.ForEach(c => c.destroyed = true);
             objects.Remove(gameObject);
-            coroutines.RemoveAll(c => ReferenceEquals(c.owner.gameObject, gameObject));
+            gameObject.StopCoroutines();
         }
 
         // OnTriggerEnter2D, once per new overlap, when two colliders come within the sum of their radii
