@@ -11,6 +11,8 @@ public static class Program
 {
     public static readonly Color[] Colors = { new Color(1f, 0.3f, 0.3f), new Color(0.3f, 1f, 0.3f), new Color(0.3f, 0.3f, 1f) };
     public static readonly string[] Shapes = { "CircleShape", "BoxShape", "RueShape" };
+    // The rotations of the four sides: right, up, left, down
+    public static readonly float[] Sides = { 0f, 90f, 180f, 270f };
 
     public static void Main()
     {
@@ -70,7 +72,7 @@ public static class Program
         GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
         gameManager.colorList = Colors;
         gameManager.shapes = Shapes;
-        GameManager.ShapePosition[] positions = new[] { 0f, 90f, 180f, 270f }.Select(r => new GameManager.ShapePosition(r, At(r, 1))).ToArray();
+        GameManager.ShapePosition[] positions = Sides.Select(r => new GameManager.ShapePosition(r, At(r, 1))).ToArray();
         Set(gameManager, "setRuePositions", positions);
         Set(gameManager, "setBoxPositions", positions);
         Set(gameManager, "setCirclePositions", positions);
@@ -103,7 +105,7 @@ public static class Program
             objectReference = ShapePrefab(shape, deathParticles.GetComponent<BeatParticleEmission>())
         }).ToArray());
 
-        Set(new GameObject("ShapeSpawner").AddComponent<ShapeSpawner>(), "sides", new[] { 0f, 90f, 180f, 270f }
+        Set(new GameObject("ShapeSpawner").AddComponent<ShapeSpawner>(), "sides", Sides
             .Select(r => new ShapeSpawner.SpawnSide { rotation = r, spawnPoint = At(r, 8), waitPoint = At(r, 3) }).ToArray());
 
         GameObject expand = Scene.AddAsset(new GameObject("BackgroundExpand"));

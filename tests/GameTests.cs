@@ -54,7 +54,7 @@ public class GameTests
 
     static int Unused(IEnumerable<int> used) => Enumerable.Range(0, 3).First(i => !used.Contains(i));
 
-    static float FreeSide(ShapeBehaviour[] wave) => new[] { 0f, 90f, 180f, 270f }.First(side => wave.All(shape => Side(shape) != side));
+    static float FreeSide(ShapeBehaviour[] wave) => Program.Sides.First(side => wave.All(shape => Side(shape) != side));
 
     // Shield to a side, aura to colorList[colour], player from circle to shapes[shape], with the keys
     static void Steer(float side, int colour, int shape)
