@@ -5,8 +5,9 @@ using System.Reflection;
 using UnityEngine;
 
 // The start: the host's part. It builds the scene the Unity editor would hold (placeholder values,
-// no art), loads it, then for each line of standard input presses a key or button for one frame
-// or runs "wait S" seconds of frames, and prints the game's state.
+// no art), loads it, runs its first frame, then for each line of standard input presses a key or button for
+// one frame, sets "axis NAME VALUE" (held until set again) and runs one frame, or runs "wait S" seconds
+// of frames, and prints the game's state.
 public static class Program
 {
     public static readonly Color[] Colors = { new Color(1f, 0.3f, 0.3f), new Color(0.3f, 1f, 0.3f), new Color(0.3f, 0.3f, 1f) };
@@ -18,6 +19,7 @@ public static class Program
     {
         BuildScene();
         Scene.Load();
+        Scene.RunFrame();
         for (string line; (line = Console.ReadLine()) != null;)
         {
             line = line.Trim();
@@ -28,6 +30,12 @@ public static class Program
                 {
                     Scene.RunFrame();
                 }
+            }
+            else if (line.StartsWith("axis "))
+            {
+                string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Input.SetAxis(parts[1], float.Parse(parts[2], CultureInfo.InvariantCulture));
+                Scene.RunFrame();
             }
             else if (line.Length > 0)
             {
@@ -143,12 +151,15 @@ public static class Program
         Camera camera = Camera.main;
         int shieldSide = (int)typeof(ShieldRotate).GetField("currentRotaionIndex", BindingFlags.Instance | BindingFlags.NonPublic)
             .GetValue(UnityEngine.Object.FindObjectOfType<ShieldRotate>());
-        return string.Format(CultureInfo.InvariantCulture, "t={0:0.00} player={1} aura={2} background={3} shield={4} camera={5:0.00} at ({6:0.00}, {7:0.00})",
+        Material shockwave = GameObject.Find("Shockwave").GetComponent<ParticleSystemRenderer>().material;
+        return string.Format(CultureInfo.InvariantCulture, "t={0:0.00} player={1} aura={2} background={3} shield={4} camera={5:0.00} at ({6:0.00}, {7:0.00}) shockwave={8} time={9:0.00}",
             Scene.time, gameManager.currentPlayerShape, Array.IndexOf(Colors, gameManager.activeAuraColor),
             Array.IndexOf(Colors, GameObject.Find("BackgroundCircle").GetComponent<SpriteRenderer>().color),
-            shieldSide, camera.orthographicSize, camera.transform.position.x, camera.transform.position.y)
-            + string.Concat(ActiveShapes().Select(shape => string.Format(CultureInfo.InvariantCulture, " | {0} colour {1} at ({2:0.00}, {3:0.00})",
-                shape.shape, Array.IndexOf(Colors, shape.GetComponent<SpriteRenderer>().color with { a = 1 }), shape.transform.position.x, shape.transform.position.y)));
+            shieldSide, camera.orthographicSize, camera.transform.position.x, camera.transform.position.y,
+            Array.IndexOf(Colors, shockwave.GetColor("Color")), shockwave.GetFloat("_TimePass"))
+            + string.Concat(ActiveShapes().Select(shape => string.Format(CultureInfo.InvariantCulture, " | {0} colour {1} at ({2:0.00}, {3:0.00}){4}",
+                shape.shape, Array.IndexOf(Colors, shape.GetComponent<SpriteRenderer>().color with { a = 1 }), shape.transform.position.x, shape.transform.position.y,
+                shape.GetComponent<SpriteRenderer>().material.GetFloat("_ActiveColor") == 1 ? " highlighted" : "")));
     }
 
     public static ShapeBehaviour[] ActiveShapes()

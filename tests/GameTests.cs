@@ -140,6 +140,9 @@ public class GameTests
         Turn("LeftArrow");
         Assert.Equal(Program.At(180, 1.5f), Shield.position);
         Assert.Equal(new Vector3(0, 0, 180), Shield.eulerAngles);
+        Input.SetAxis("Vertical", -1);
+        Run(0.5f);
+        Assert.Equal(Program.At(270, 1.5f), Shield.position);
     }
 
     [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the built-in components the game uses. Nothing is drawn or heard:
-// the host prints the state, and an AudioSource prints a line when it starts playing.
+// the host prints the state, an AudioSource prints a line when it starts playing and a ParticleSystem when it plays.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -50,7 +50,12 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
 
-        public void Play() => isPlaying = true;
+        public void Play()
+        {
+            isPlaying = true;
+            System.Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Particles: {0} ({1:0.00}, {2:0.00}, {3:0.00})",
+                name, startColor.r, startColor.g, startColor.b));
+        }
 
         public void Stop() => isPlaying = false;
 
