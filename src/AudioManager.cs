@@ -26,6 +26,13 @@ public class AudioManager : MonoBehaviour
         MessagingService.StopAllSynchronizedBeats += StopAllSynchronizedBeats;
     }
 
+    private void OnDisable()
+    {
+        MessagingService.PlayThisAudioSource -= PlayAudioSource;
+        MessagingService.PlayThisSynchronizedBeat -= PlaySynchronizedBeat;
+        MessagingService.StopAllSynchronizedBeats -= StopAllSynchronizedBeats;
+    }
+
     private void Start()
     {
         MessagingService.Instance.PlaySynchronizedBeat(musicName, AudioSettings.dspTime + startDelay);

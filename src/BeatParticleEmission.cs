@@ -17,6 +17,11 @@ public class BeatParticleEmission : MonoBehaviour
         MessagingService.SyncBeat += OnBeat;
     }
 
+    private void OnDisable()
+    {
+        MessagingService.SyncBeat -= OnBeat;
+    }
+
     private void Start()
     {
         var psMain = particles.main;

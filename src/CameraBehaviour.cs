@@ -28,6 +28,11 @@ public class CameraBehaviour : MonoBehaviour
         MessagingService.SyncBeat += OnBeat;
     }
 
+    private void OnDestroy()
+    {
+        MessagingService.SyncBeat -= OnBeat;
+    }
+
     void Update()
     {
         time += Time.deltaTime;

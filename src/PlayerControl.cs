@@ -91,12 +91,12 @@ public class PlayerControl : MonoBehaviour
         if (Input.GetButtonDown("YButton"))
         {
         }
-        if ((Input.GetButtonDown("L") && !rotating) || Input.GetKeyDown(KeyCode.Q))
+        if ((Input.GetButtonDown("L") || Input.GetKeyDown(KeyCode.Q)) && !rotating)
         {
             dirtyInputSound = true;
             ChangeAnimation(-1);
         }
-        if ((Input.GetButtonDown("R") && !rotating) || Input.GetKeyDown(KeyCode.E))
+        if ((Input.GetButtonDown("R") || Input.GetKeyDown(KeyCode.E)) && !rotating)
         {
             dirtyInputSound = true;
             ChangeAnimation(1);

@@ -23,6 +23,11 @@ public class ShapeSpawner : MonoBehaviour
         MessagingService.SyncBeat += OnBeat;
     }
 
+    private void OnDestroy()
+    {
+        MessagingService.SyncBeat -= OnBeat;
+    }
+
     void OnBeat(SynchronizerData.BeatValue bv, SynchronizerData.BeatType bt)
     {
         if (bv == SynchronizerData.BeatValue.WholeBeat && bt == SynchronizerData.BeatType.OnBeat && !gameManager.shapesActive)

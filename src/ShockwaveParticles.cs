@@ -20,8 +20,20 @@ public class ShockwaveParticles : MonoBehaviour
     {
         particles.Play();
         MessagingService.SyncBeat += OnBeat;
-        MessagingService.PlayThisSynchronizedBeat += (beatSourceName, syncTime) => Activate();
+        MessagingService.PlayThisSynchronizedBeat += Activate;
         MessagingService.StopAllSynchronizedBeats += Deactivate;
+    }
+
+    private void OnDisable()
+    {
+        MessagingService.SyncBeat -= OnBeat;
+        MessagingService.PlayThisSynchronizedBeat -= Activate;
+        MessagingService.StopAllSynchronizedBeats -= Deactivate;
+    }
+
+    void Activate(string beatSourceName, double syncTime)
+    {
+        Activate();
     }
 
     public void Activate()

@@ -22,7 +22,7 @@ public abstract class Singleton<T> : MonoBehaviour where T : Component
     }
     protected virtual void Awake()
     {
-        if (_instance == null)
+        if (_instance == null || _instance == this)
         {
             DontDestroyOnLoad(this);
             _instance = this as T;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -68,6 +69,11 @@ public class GameTests
 
     static Transform Shield => GameObject.Find("Shield").transform;
 
+    // How many handlers on MessagingService's events call back into the behaviour
+    static int Handlers(MonoBehaviour behaviour) => typeof(MessagingService).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+        .Select(field => field.GetValue(null) as Delegate).Where(handlers => handlers != null)
+        .SelectMany(handlers => handlers.GetInvocationList()).Count(handler => ReferenceEquals(handler.Target, behaviour));
+
     [Fact]
     public void StartSetsUpPlayerBackgroundTablesAndPools()
     {
@@ -109,6 +115,7 @@ public class GameTests
         Run(0.3f);
         Assert.True(player.GetComponent<PolygonCollider2D>().enabled);
         Assert.False(player.GetComponent<CircleCollider2D>().enabled);
+        Press("E");
         Press("E");
         Run(0.3f);
         Assert.Equal("RueShape", player.currentShape);
@@ -183,6 +190,10 @@ public class GameTests
         Run(1);
         Assert.Empty(beats);
         Assert.False(Source("Music").isPlaying);
+        AudioManager audioManager = Object.FindObjectOfType<AudioManager>();
+        audioManager.gameObject.SetActive(false);
+        audioManager.gameObject.SetActive(true);
+        Assert.Equal(3, Handlers(audioManager));
     }
 
     [Fact]
@@ -212,6 +223,9 @@ public class GameTests
         Assert.Equal(cameraBehaviour.onBeatSize, sizeOnBeat);
         Run(0.25f);
         Assert.Equal(cameraBehaviour.startSize, Camera.main.orthographicSize);
+        Object.Destroy(cameraBehaviour.gameObject);
+        Scene.RunFrame();
+        Assert.Equal(0, Handlers(cameraBehaviour));
     }
 
     [Fact]
@@ -222,6 +236,12 @@ public class GameTests
         Run(2.5f);
         Assert.InRange(shockwave.TimePass, 0.01f, 60f / 140 * 4);
         Assert.Equal(Program.Colors[2], shockwave.GetComponent<ParticleSystemRenderer>().material.GetColor("Color"));
+        shockwave.gameObject.SetActive(false);
+        shockwave.gameObject.SetActive(true);
+        Assert.Equal(3, Handlers(shockwave));
+        Object.Destroy(shockwave.gameObject);
+        Scene.RunFrame();
+        Assert.Equal(0, Handlers(shockwave));
     }
 
     [Fact]
@@ -238,6 +258,9 @@ public class GameTests
         Assert.Equal(Program.Colors[1], particles.main.startColor);
         Assert.True(RunUntil(() => particles.isPlaying));
         Assert.True(quarter);
+        Object.Destroy(emission.gameObject);
+        Scene.RunFrame();
+        Assert.Equal(0, Handlers(emission));
     }
 
     [Fact]
@@ -251,6 +274,10 @@ public class GameTests
         Assert.All(wave, shape => Assert.Equal(Program.At(Side(shape), 3), shape.transform.position));
         Run(1.5f);
         Assert.Equal(2, Program.ActiveShapes().Length);
+        ShapeSpawner spawner = Object.FindObjectOfType<ShapeSpawner>();
+        Object.Destroy(spawner.gameObject);
+        Scene.RunFrame();
+        Assert.Equal(0, Handlers(spawner));
     }
 
     [Fact]

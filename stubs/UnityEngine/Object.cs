@@ -122,6 +122,7 @@ namespace UnityEngine
             else
             {
                 StopCoroutines();
+                Sleep();
             }
         }
 
@@ -140,6 +141,8 @@ namespace UnityEngine
                 components.OfType<MonoBehaviour>().ToList().ForEach(behaviour => behaviour.Wake());
             }
         }
+
+        internal void Sleep() => components.OfType<MonoBehaviour>().ToList().ForEach(behaviour => behaviour.Sleep());
 
         // Calls the named method on every behaviour of the object, as Unity's messages do
         internal void Send(string message, params object[] args)
@@ -200,6 +203,15 @@ namespace UnityEngine
             if (enabled)
             {
                 Send("OnEnable");
+            }
+        }
+
+        // OnDisable once it has awoken and been enabled, as when its object is deactivated or destroyed
+        internal void Sleep()
+        {
+            if (awoken && enabled)
+            {
+                Send("OnDisable");
             }
         }
 

@@ -61,8 +61,14 @@ namespace UnityEngine
             Input.pressed.Clear();
         }
 
+        // OnDisable if it is active, then OnDestroy on the behaviours that have awoken
         static void Remove(GameObject gameObject)
         {
+            if (gameObject.activeSelf)
+            {
+                gameObject.Sleep();
+            }
+            gameObject.components.OfType<MonoBehaviour>().Where(b => b.awoken).ToList().ForEach(b => b.Send("OnDestroy"));
             gameObject.destroyed = true;
             gameObject.components.ForEach(c => c.destroyed = true);
             objects.Remove(gameObject);
