@@ -149,7 +149,7 @@ public static class Program
     {
         GameManager gameManager = GameManager.Instance;
         Camera camera = Camera.main;
-        int shieldSide = (int)typeof(ShieldRotate).GetField("currentRotaionIndex", BindingFlags.Instance | BindingFlags.NonPublic)
+        int shieldSide = (int)typeof(ShieldRotate).GetField("currentRotationIndex", BindingFlags.Instance | BindingFlags.NonPublic)
             .GetValue(UnityEngine.Object.FindObjectOfType<ShieldRotate>());
         Material shockwave = GameObject.Find("Shockwave").GetComponent<ParticleSystemRenderer>().material;
         return string.Format(CultureInfo.InvariantCulture, "t={0:0.00} player={1} aura={2} background={3} shield={4} camera={5:0.00} at ({6:0.00}, {7:0.00}) shockwave={8} time={9:0.00}",

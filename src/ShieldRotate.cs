@@ -14,7 +14,7 @@ public class ShieldRotate : MonoBehaviour
     float timeToRotate;
     Coroutine rotateCoroutine; // fancy way to not start multiple rotate while rotating
     public int targetRotationIndex;
-    int currentRotaionIndex;
+    int currentRotationIndex;
 
     [SerializeField]
     RotationAndPosition[] rotationsAndPositions;
@@ -22,7 +22,7 @@ public class ShieldRotate : MonoBehaviour
     private void Awake()
     {
         player = GameObject.Find("Player").transform;
-        currentRotaionIndex = 1;
+        currentRotationIndex = 1;
     }
 
     // Update is called once per frame
@@ -42,22 +42,22 @@ public class ShieldRotate : MonoBehaviour
         }
         transform.position = rotationsAndPositions[targetRotation - 1].position;
         transform.eulerAngles = rotationsAndPositions[targetRotation - 1].rotation;
-        currentRotaionIndex = targetRotation;
+        currentRotationIndex = targetRotation;
         rotateCoroutine = null;
     }
 
     void CheckRotation()
     {
-        if(targetRotationIndex != currentRotaionIndex)
+        if(targetRotationIndex != currentRotationIndex)
         {
             if(rotateCoroutine == null)
             {
                 int rotationDirection = 0;
                 int rotationTarget = 0;
-                switch (Mathf.Abs(currentRotaionIndex - targetRotationIndex))
+                switch (Mathf.Abs(currentRotationIndex - targetRotationIndex))
                 {
                     case 3:
-                        if (currentRotaionIndex == 4)
+                        if (currentRotationIndex == 4)
                         {
                             rotationDirection = 1;
                             rotationTarget = 1;
@@ -70,19 +70,19 @@ public class ShieldRotate : MonoBehaviour
                         break;
                     case 2:
                         rotationDirection = 1;
-                        if (targetRotationIndex > currentRotaionIndex) { rotationTarget = targetRotationIndex - 1; }
+                        if (targetRotationIndex > currentRotationIndex) { rotationTarget = targetRotationIndex - 1; }
                         else { rotationTarget = targetRotationIndex == 1 ? 4 : targetRotationIndex - 1; }
                         break;
                     case 1:
-                        if (targetRotationIndex > currentRotaionIndex)
+                        if (targetRotationIndex > currentRotationIndex)
                         {
                             rotationDirection = 1;
-                            rotationTarget = currentRotaionIndex + 1;
+                            rotationTarget = currentRotationIndex + 1;
                         }
                         else
                         {
                             rotationDirection = -1;
-                            rotationTarget = currentRotaionIndex - 1;
+                            rotationTarget = currentRotationIndex - 1;
                         }
                         break;
                     default: break;
