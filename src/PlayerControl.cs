@@ -203,12 +203,12 @@ public class PlayerControl : MonoBehaviour
 
     IEnumerator RotateCoroutine(int newShape, int direction)
     {
-        float timeLeft = 0;
+        float timePassed = 0;
         Vector3 startRota = transform.eulerAngles;
-        while (timeLeft < 0.1666f)
+        while (timePassed < 0.1666f)
         {
             transform.eulerAngles -= direction * new Vector3(0, 0, Time.deltaTime * (360 / 8) * 6);
-            timeLeft += Time.deltaTime;
+            timePassed += Time.deltaTime;
             yield return null;
         }
         transform.eulerAngles = new Vector3(0, 0, startRota.z + 45f);

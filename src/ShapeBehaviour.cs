@@ -69,15 +69,15 @@ public class ShapeBehaviour : MonoBehaviour
 
     IEnumerator MovementCoroutine(float timeToWaitPoint, float backOffTime, float timeToMiddle)
     {
-        float timeLeft = 0;
+        float timePassed = 0;
         Vector3 startPos = transform.position;
         Vector3 moveVector = waitPoint - startPos;
 
-        while (timeLeft < timeToWaitPoint)
+        while (timePassed < timeToWaitPoint)
         {
-            transform.position = startPos + moveVector * timeLeft / timeToWaitPoint * (1 + (timeToWaitPoint - timeLeft) / timeToWaitPoint);
+            transform.position = startPos + moveVector * timePassed / timeToWaitPoint * (1 + (timeToWaitPoint - timePassed) / timeToWaitPoint);
 
-            timeLeft += Time.deltaTime;
+            timePassed += Time.deltaTime;
             yield return null;
         }
         transform.position = waitPoint;
@@ -91,27 +91,27 @@ public class ShapeBehaviour : MonoBehaviour
 
         Vector3 backPoint = transform.position - (playerTransform.position - transform.position).normalized;
 
-        timeLeft = 0;
+        timePassed = 0;
         startPos = transform.position;
         moveVector = backPoint - startPos;
 
-        while (timeLeft < backOffTime)
+        while (timePassed < backOffTime)
         {
-            transform.position = startPos + moveVector * timeLeft / (backOffTime) * (1 + (backOffTime - timeLeft) / backOffTime);
+            transform.position = startPos + moveVector * timePassed / (backOffTime) * (1 + (backOffTime - timePassed) / backOffTime);
 
-            timeLeft += Time.deltaTime;
+            timePassed += Time.deltaTime;
             yield return null;
         }
         transform.position = backPoint;
 
         moveVector = adjustPosition - transform.position;
         startPos = transform.position;
-        timeLeft = 0;
+        timePassed = 0;
 
-        while (timeLeft < timeToMiddle)
+        while (timePassed < timeToMiddle)
         {
-            transform.position = startPos + moveVector * timeLeft / backOffTime;
-            timeLeft += Time.deltaTime;
+            transform.position = startPos + moveVector * timePassed / backOffTime;
+            timePassed += Time.deltaTime;
             yield return null;
         }
         transform.position = adjustPosition;

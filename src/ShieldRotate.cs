@@ -33,11 +33,11 @@ public class ShieldRotate : MonoBehaviour
 
     IEnumerator RotateCoroutine(int targetRotation, int direction)
     {
-        float timeLeft = 0;
-        while (timeLeft < timeToRotate)
+        float timePassed = 0;
+        while (timePassed < timeToRotate)
         {
-            timeLeft += Time.deltaTime;
-            transform.RotateAround(player.position, Vector3.back, 2.03f * (1f - timeLeft / timeToRotate) * 90f / timeToRotate * Time.deltaTime * direction);
+            timePassed += Time.deltaTime;
+            transform.RotateAround(player.position, Vector3.back, 2.03f * (1f - timePassed / timeToRotate) * 90f / timeToRotate * Time.deltaTime * direction);
             yield return null;
         }
         transform.position = rotationsAndPositions[targetRotation - 1].position;
