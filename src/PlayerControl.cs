@@ -150,9 +150,9 @@ public class PlayerControl : MonoBehaviour
     void ChangeAura(Color color)
     {
         gameManager.activeAuraColor = color;
-        GameObject bec = Instantiate(expandCircle, transform.position, Quaternion.identity);
-        bec.GetComponent<SpriteRenderer>().color = color;
-        bec.GetComponent<BackgroundExpand>().Expand();
+        GameObject backgroundExpand = Instantiate(expandCircle, transform.position, Quaternion.identity);
+        backgroundExpand.GetComponent<SpriteRenderer>().color = color;
+        backgroundExpand.GetComponent<BackgroundExpand>().Expand();
     }
 
     void ChangeAnimation(int direction)

@@ -172,9 +172,9 @@ public class ShapeBehaviour : MonoBehaviour
         }
     }
 
-    public void SetAdjustPosition(int shape)
+    public void SetAdjustPosition(int shapeIndex)
     {
-        switch (shape)
+        switch (shapeIndex)
         {
             case 0:
                 adjustPosition = gameManager.circlePositions[transform.eulerAngles.z];
