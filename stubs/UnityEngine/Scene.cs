@@ -61,18 +61,14 @@ namespace UnityEngine
             Input.pressed.Clear();
         }
 
-        // OnDisable if it is active, then OnDestroy on the behaviours that have awoken
+        // Deactivated (coroutines stop, OnDisable), then OnDestroy on the behaviours that have awoken
         static void Remove(GameObject gameObject)
         {
-            if (gameObject.activeSelf)
-            {
-                gameObject.Sleep();
-            }
+            gameObject.SetActive(false);
             gameObject.components.OfType<MonoBehaviour>().Where(b => b.awoken).ToList().ForEach(b => b.Send("OnDestroy"));
             gameObject.destroyed = true;
             gameObject.components.ForEach(c => c.destroyed = true);
             objects.Remove(gameObject);
-            gameObject.StopCoroutines();
         }
 
         // OnTriggerEnter2D, once per new overlap, when two colliders come within the sum of their radii
